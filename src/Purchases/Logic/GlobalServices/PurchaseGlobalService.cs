@@ -21,12 +21,12 @@ namespace Sellerix.Purchases.Logic.GlobalServices
         private readonly ILogger<PurchaseGlobalService> _logger;
         private readonly IOptionsSnapshot<PurchasesConfiguration> _purchaseConfigs;
         private readonly IPurchaseRepository _purchaseRepository;
-        private readonly ISubsriptionPurchaseRepository _subscriptionsPurchaseRepository;
+        private readonly ISubscriptionPurchaseRepository _subscriptionsPurchaseRepository;
 
         public PurchaseGlobalService(
             IOptionsSnapshot<PurchasesConfiguration> purchasesConfigs,
             IPurchaseRepository purchaseRepository,
-            ISubsriptionPurchaseRepository subscriptionsPurchaseRepository,
+            ISubscriptionPurchaseRepository subscriptionsPurchaseRepository,
             ILogger<PurchaseGlobalService> logger)
         {
             _purchaseConfigs = purchasesConfigs;
@@ -224,7 +224,7 @@ namespace Sellerix.Purchases.Logic.GlobalServices
             return true;
         }
 
-        public bool VerifySubscription(SubsriptionPurchase subscriptionPurchase, AbstractPurchase abstractPurchase, out DateTime expiredDate, out List<string>? logs)
+        public bool VerifySubscription(SubscriptionPurchase subscriptionPurchase, AbstractPurchase abstractPurchase, out DateTime expiredDate, out List<string>? logs)
         {
             // A false result leaves the subscription row untouched.
             if(!abstractPurchase.SubscriptionItem(out logs, out expiredDate, out _))

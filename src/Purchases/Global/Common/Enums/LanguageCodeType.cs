@@ -1,0 +1,7 @@
+namespace Sellerix.Purchases.Global.Common.Enums
+{
+    public enum LanguageCodeType
+    {
+        English
+    }
+}
