@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
-using Sellerix.Common;
 using Sellerix.Purchases.Common.Models;
 using Sellerix.Purchases.DAL.Models;
 using Sellerix.Purchases.DAL.Repository;
@@ -68,7 +67,7 @@ namespace Sellerix.Purchases.Tests
             Assert.False(Verify(9003, "sub-unpaid"));
             List<SubscriptionPurchase> rows = TestHost.Query(repo => repo.Get<ISubscriptionPurchaseRepository>().Query().Where(x => x.UserId == 105).OrderBy(x => x.PurchaseId));
             Assert.Equal(new long[] { 9001, 9003 }, rows.Select(x => x.PurchaseId));
-            Assert.Equal(new[] { CustomDate.SecondsSinceReferenceDate(future), 0 }, rows.Select(x => x.ExpiredAt));
+            Assert.Equal(new[] { (int)(future - new DateTime(2001, 1, 1)).TotalSeconds, 0 }, rows.Select(x => x.ExpiredAt));
         }
 
         private static int Execute(long userId, string token)
