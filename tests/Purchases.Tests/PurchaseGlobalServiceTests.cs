@@ -52,6 +52,13 @@ namespace Sellerix.Purchases.Tests
             GooglePlay("bought-1").PurchaseItem(out _, out _, out string response);
             Assert.Contains("\"consumptionState\":1", response);
             Assert.Contains("incorrect purchase status PurchaseSended", Assert.Throws<Exception>(() => Execute(104, "sended-1")).Message);
+
+            // A store that refuses to finalize leaves the row Bought with nothing granted.
+            int grants = 0;
+            TestHost.Store(104, "bought-unpaid", PurchaseStatusType.Bought);
+            Assert.Contains("Cannot FinalizeTxn()", Assert.Throws<Exception>(() => TestHost.Request(services => services.GetRequiredService<PurchaseGlobalService>().Execute(
+                104, PurchaseSystemType.GooglePlay, "bought-unpaid", "com.sellerix.", "gems100", 0.99f, () => ++grants > 0))).Message);
+            Assert.Equal(0, grants);
         }
 
         [Fact]

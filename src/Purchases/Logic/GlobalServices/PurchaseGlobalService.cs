@@ -126,19 +126,19 @@ namespace Sellerix.Purchases.Logic.GlobalServices
                 // check purchase, set status 3
                 case PurchaseStatusType.Bought:
                     {
-                        // Content is granted before the store transaction is finalized, so a
-                        // failure in FinalizeTxn leaves content granted with the status unchanged.
-                        if(!buy())
-                        {
-                            throw new Exception(string.Format("Purchase {1} error. Cannot Buy(). For status={3}, failed to add resources for package id={0}, user={2}.", abstractPurchase.PackageId, abstractPurchase.PurchaseType, userId, purchase.Status));
-                        }
-
+                        // The store transaction is finalized before content is granted, so a
+                        // failure in FinalizeTxn leaves nothing granted with the status unchanged.
                         string extTransactionId;
                         string response;
 
                         if(!abstractPurchase.FinalizeTxn(out extTransactionId, out response))
                         {
                             throw new Exception(string.Format("Purchase {1} error. Cannot FinalizeTxn(). For status={3}, failed to add resources for package id={0}, user={2}.", abstractPurchase.PackageId, abstractPurchase.PurchaseType, userId, purchase.Status));
+                        }
+
+                        if(!buy())
+                        {
+                            throw new Exception(string.Format("Purchase {1} error. Cannot Buy(). For status={3}, failed to add resources for package id={0}, user={2}.", abstractPurchase.PackageId, abstractPurchase.PurchaseType, userId, purchase.Status));
                         }
 
                         _logger.LogWarning("Buy resourcePackage={0} on status={1}, transactionId={2}", abstractPurchase.PackageId, purchase.Status, extTransactionId);
