@@ -56,8 +56,7 @@ namespace Sellerix.Purchases.Tests
             // A store that refuses to finalize leaves the row Bought with nothing granted.
             int grants = 0;
             TestHost.Store(104, "bought-unpaid", PurchaseStatusType.Bought);
-            Assert.Contains("Cannot FinalizeTxn()", Assert.Throws<Exception>(() => TestHost.Request(services => services.GetRequiredService<PurchaseGlobalService>().Execute(
-                104, PurchaseSystemType.GooglePlay, "bought-unpaid", "com.sellerix.", "gems100", 0.99f, () => ++grants > 0))).Message);
+            Assert.Contains("Cannot FinalizeTxn()", Assert.Throws<Exception>(() => Execute(104, "bought-unpaid", () => ++grants > 0)).Message);
             Assert.Equal(0, grants);
         }
 
@@ -80,9 +79,14 @@ namespace Sellerix.Purchases.Tests
         private static int Execute(long userId, string token)
         {
             int grants = 0;
-            TestHost.Request(services => services.GetRequiredService<PurchaseGlobalService>().Execute(
-                userId, PurchaseSystemType.GooglePlay, token, "com.sellerix.", "gems100", 0.99f, () => ++grants > 0));
+            Execute(userId, token, () => ++grants > 0);
             return grants;
+        }
+
+        private static void Execute(long userId, string token, Func<bool> buy)
+        {
+            TestHost.Request(services => services.GetRequiredService<PurchaseGlobalService>().Execute(
+                userId, PurchaseSystemType.GooglePlay, token, "com.sellerix.", "gems100", 0.99f, buy));
         }
 
         private static Purchase? Stored(string token)
