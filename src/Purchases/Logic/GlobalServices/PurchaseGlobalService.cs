@@ -48,9 +48,6 @@ namespace Sellerix.Purchases.Logic.GlobalServices
             float purchasePrice,
             Func<bool> buy)
         {
-            // Read once so every step of this call sees the same configuration.
-            PurchasesConfiguration configurations = _purchaseConfigs.Value;
-
             // Analyze receipt
             AbstractPurchase? abstractPurchase = PurchaseLibrary.GetPurchase(
                 clientPlatform,
@@ -59,7 +56,7 @@ namespace Sellerix.Purchases.Logic.GlobalServices
                 purchasePrice,
                 purchasePrice.ToString(CultureInfo.InvariantCulture),
                 LanguageCodeType.English,
-                configurations,
+                _purchaseConfigs.Value,
                 _logger);
 
             if(abstractPurchase == null)

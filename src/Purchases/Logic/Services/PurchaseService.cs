@@ -36,8 +36,7 @@ namespace Sellerix.Purchases.Logic.Services
             }
             if (shopItemTypes != null && shopItemTypes.Count > 0)
             {
-                List<string> shopItemTypesList = shopItemTypes;
-                result = result.Where(x => shopItemTypesList.Contains(x.PackageId));
+                result = result.Where(x => shopItemTypes.Contains(x.PackageId));
             }
             if (purchaseSystemTypes != null && purchaseSystemTypes.Count > 0)
             {
