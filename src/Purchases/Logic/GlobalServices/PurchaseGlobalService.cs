@@ -120,7 +120,7 @@ namespace Sellerix.Purchases.Logic.GlobalServices
 
             switch(purchase.Status)
             {
-                // check purchase, set status 3
+                // check purchase, set status BoughtAndResponseSended
                 case PurchaseStatusType.Bought:
                     {
                         // The store transaction is finalized before content is granted, so a
@@ -156,7 +156,7 @@ namespace Sellerix.Purchases.Logic.GlobalServices
                         return true;
                     }
 
-                // check purchase, set status 3
+                // check purchase, set status BoughtAndResponseSended
                 case PurchaseStatusType.BoughtAndResponseNotSended:
                     {
                         // Rows created by ContinueFromStart land here: buy() grants the content
